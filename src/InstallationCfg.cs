@@ -118,7 +118,7 @@ namespace QuickInstaller
 
 
         /// <summary>
-        /// Set only while reading a cfg. Stays null when the image is missing or cannot be decoded.
+        /// Set while reading a cfg and by WczytajPlikLogo. Stays null when the image is missing or cannot be decoded.
         /// </summary>
         public BitmapImage Logo { get; private set; }
 
@@ -164,7 +164,7 @@ namespace QuickInstaller
 
 
         /// <summary>
-        /// Text of the licence file read with a cfg. Empty when the file is missing.
+        /// Text of the licence file read with a cfg or by WczytajPlikLicencji. Empty when the file is missing.
         /// </summary>
         public string Licencja { get; private set; }
 
@@ -243,7 +243,7 @@ namespace QuickInstaller
                     PlikWynikowy = Path.Combine(Path.GetDirectoryName(Pakiet), Path.GetFileNameWithoutExtension(Pakiet) + sufiks);
                 }
             }
-            else if (PlikWynikowy.IndexOf(plikWl, StringComparison.InvariantCultureIgnoreCase) < 0)
+            else if (plikWl != null && PlikWynikowy.IndexOf(plikWl, StringComparison.InvariantCultureIgnoreCase) < 0)
             {
                 PlikWynikowy = Path.Combine(Path.GetDirectoryName(PlikWynikowy), Path.GetFileNameWithoutExtension(Pakiet) + sufiks);
             }
@@ -318,10 +318,12 @@ namespace QuickInstaller
                     }
                     try
                     {
-                        // Writes an empty file at the output path and deletes it. Any exception
-                        // from this is recorded together with the path.
-                        File.WriteAllBytes(PlikWynikowy, new byte[0]);
-                        File.Delete(PlikWynikowy);
+                        // Opens the output path for writing without truncating it, and deletes it
+                        // only when it did not exist before. Any exception from this is recorded
+                        // together with the path.
+                        bool istnial = File.Exists(PlikWynikowy);
+                        using (File.Open(PlikWynikowy, FileMode.OpenOrCreate, FileAccess.Write)) { }
+                        if (!istnial) File.Delete(PlikWynikowy);
                     }
                     catch (Exception ex)
                     {
@@ -489,7 +491,7 @@ namespace QuickInstaller
 
         public void WczytajPlikLogo()
         {
-            WczytajBitmapImage(PlikLogo);
+            WczytajPlikLogo(PlikLogo);
         }
 
         private void WczytajPlikLicencji(string newLicenceFile)
@@ -500,7 +502,7 @@ namespace QuickInstaller
 
         public void WczytajPlikLicencji()
         {
-            WczytajTekstLicencji(PlikLicencji);
+            WczytajPlikLicencji(PlikLicencji);
         }
 
         /// <summary>

@@ -35,6 +35,9 @@ namespace QuickInstaller.Tests
 
             cfg.PlikWynikowy = Path.Combine(inny, "APP-nowy.exe");
             Assert.Equal(Path.Combine(inny, "APP-nowy.exe"), cfg.UstawDomyslnyPlikWynikowy());
+
+            cfg.Pakiet = null;
+            Assert.Equal(Path.Combine(inny, "APP-nowy.exe"), cfg.UstawDomyslnyPlikWynikowy());
         }
 
         [Fact]
@@ -80,6 +83,10 @@ namespace QuickInstaller.Tests
                 new object[] { odczytana.Tytul, odczytana.TekstPowitalny, odczytana.DostawcaInfo, odczytana.KiP2, odczytana.WymaganyRestart, odczytana.UtworzSkrotNaPulpicie, odczytana.UtworzSkrotWMenuStart });
             Assert.Equal(new[] { "logo.png", "app.mpkg", "licencja.txt" }, new[] { odczytana.PlikLogo, odczytana.Pakiet, odczytana.PlikLicencji });
             Assert.Equal("Tekst licencji", odczytana.Licencja);
+
+            odczytana.PlikLicencji = Plik("nowa.txt", "Nowa licencja");
+            odczytana.WczytajPlikLicencji();
+            Assert.Equal("Nowa licencja", odczytana.Licencja);
         }
 
         [Fact]
