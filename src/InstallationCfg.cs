@@ -118,7 +118,8 @@ namespace QuickInstaller
 
 
         /// <summary>
-        /// Set while reading a cfg and by WczytajPlikLogo. Stays null when the image is missing or cannot be decoded.
+        /// Set while reading a cfg and by WczytajPlikLogo. Stays null when the image is missing or
+        /// cannot be decoded.
         /// </summary>
         public BitmapImage Logo { get; private set; }
 
@@ -164,7 +165,8 @@ namespace QuickInstaller
 
 
         /// <summary>
-        /// Text of the licence file read with a cfg or by WczytajPlikLicencji. Empty when the file is missing.
+        /// Text of the licence file read with a cfg or by WczytajPlikLicencji. Empty when the file
+        /// is missing.
         /// </summary>
         public string Licencja { get; private set; }
 
