@@ -16,17 +16,17 @@ namespace QuickInstaller
         internal static bool UtworzInstalator(InstallationCfg konfiguracja)
         {
             using (FileStream newExe = File.OpenWrite(konfiguracja.PlikWynikowy))
-            using (FileStream x = File.OpenRead(Assembly.GetExecutingAssembly().Location))
+            using (FileStream biezacyExe = File.OpenRead(Assembly.GetExecutingAssembly().Location))
             {
                 // OpenWrite does not truncate, so without this an existing longer file would keep
                 // its trailing bytes.
                 newExe.SetLength(0);
-                x.CopyTo(newExe);
+                biezacyExe.CopyTo(newExe);
                 newExe.Flush();
 
                 DirectoryInfo tempPlikiKonfiguracji = null;
                 FileInfo tempKonfiguracja = null;
-                FileInfo zipServer = null;
+                FileInfo zipPayload = null;
                 bool result = false;
                 try
                 {
@@ -40,14 +40,14 @@ namespace QuickInstaller
 
                     List<string> payloadFiles = new List<string>();
                     payloadFiles.Add(konfFile.FullName);
-                    //dodaj paczkê
+                    //dodaj paczkę
                     payloadFiles.Add(konfiguracja.Pakiet);
-                    //dodaj logo, jeœli istnieje
+                    //dodaj logo, jeśli istnieje
                     if (!string.IsNullOrWhiteSpace(konfiguracja.PlikLogo) && File.Exists(konfiguracja.PlikLogo))
                     {
                         payloadFiles.Add(konfiguracja.PlikLogo);
                     }
-                    //dodaj licencjê, jeœli istnieje
+                    //dodaj licencję, jeśli istnieje
                     if (!string.IsNullOrWhiteSpace(konfiguracja.PlikLicencji) && File.Exists(konfiguracja.PlikLicencji))
                     {
                         payloadFiles.Add(konfiguracja.PlikLicencji);
@@ -58,10 +58,10 @@ namespace QuickInstaller
                         payloadFiles.AddRange(konfiguracja.Skroty.Select(s => s.PlikIkony).Where(s => !string.IsNullOrEmpty(s)).Distinct());
                     }
 
-                    zipServer = Payload.SpakujPayload(payloadFiles);
-                    using (FileStream z = File.OpenRead(zipServer.FullName))
+                    zipPayload = Payload.SpakujPayload(payloadFiles);
+                    using (FileStream zip = File.OpenRead(zipPayload.FullName))
                     {
-                        z.CopyTo(newExe);
+                        zip.CopyTo(newExe);
                         newExe.Flush();
                     }
                     result = true;
@@ -74,9 +74,9 @@ namespace QuickInstaller
                     {
                         tempKonfiguracja.Delete();
                     }
-                    if (zipServer != null)
+                    if (zipPayload != null)
                     {
-                        zipServer.Delete();
+                        zipPayload.Delete();
                     }
                     if (tempPlikiKonfiguracji != null)
                     {
