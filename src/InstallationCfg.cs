@@ -487,8 +487,7 @@ namespace QuickInstaller
 
         private void WczytajPlikLogo(string newLogoFile)
         {
-            var logo = WczytajBitmapImage(newLogoFile);
-            Logo = logo;
+            Logo = WczytajBitmapImage(newLogoFile);
         }
 
         public void WczytajPlikLogo()
@@ -498,8 +497,7 @@ namespace QuickInstaller
 
         private void WczytajPlikLicencji(string newLicenceFile)
         {
-            var licencja = WczytajTekstLicencji(newLicenceFile);
-            Licencja = licencja;
+            Licencja = WczytajTekstLicencji(newLicenceFile);
         }
 
         public void WczytajPlikLicencji()
@@ -591,7 +589,7 @@ namespace QuickInstaller
             }
 
 
-            return new XDocument(new object[] { rootElement });
+            return new XDocument(rootElement);
         }
         #endregion
 
@@ -602,10 +600,10 @@ namespace QuickInstaller
         internal static InstallationCfg UtworzZRejestru()
         {
             var result = new InstallationCfg();
-            using (RegistryKey key3 = Registry.CurrentUser.OpenSubKey("SOFTWARE"))
-            using (RegistryKey key2 = key3.OpenSubKey("ZenleZa"))
-            using (RegistryKey key1 = key2?.OpenSubKey("QuickInstaller"))
-            using (RegistryKey key = key1?.OpenSubKey("Ostatni"))
+            using (RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("SOFTWARE"))
+            using (RegistryKey zenleZaKey = softwareKey.OpenSubKey("ZenleZa"))
+            using (RegistryKey quickInstallerKey = zenleZaKey?.OpenSubKey("QuickInstaller"))
+            using (RegistryKey key = quickInstallerKey?.OpenSubKey("Ostatni"))
             {
                 if (key != null)
                 {
@@ -648,23 +646,22 @@ namespace QuickInstaller
         /// </summary>
         internal void ZapiszDoRejestru()
         {
-            var cfg = this;
-            using (RegistryKey key3 = Registry.CurrentUser.OpenSubKey("SOFTWARE", true))
-            using (RegistryKey key2 = key3.CreateSubKey("ZenleZa"))
-            using (RegistryKey key1 = key2?.CreateSubKey("QuickInstaller"))
-            using (RegistryKey key = key1?.CreateSubKey("Ostatni"))
+            using (RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("SOFTWARE", true))
+            using (RegistryKey zenleZaKey = softwareKey.CreateSubKey("ZenleZa"))
+            using (RegistryKey quickInstallerKey = zenleZaKey?.CreateSubKey("QuickInstaller"))
+            using (RegistryKey key = quickInstallerKey?.CreateSubKey("Ostatni"))
             {
                 if (key != null)
                 {
-                    key.SetValue("Pakiet", cfg.Pakiet ?? string.Empty);
-                    key.SetValue("Tytul", cfg.Tytul ?? string.Empty);
-                    key.SetValue("TekstPowitalny", cfg.TekstPowitalny ?? string.Empty);
-                    key.SetValue("DostawcaInfo", cfg.DostawcaInfo ?? string.Empty);
-                    key.SetValue("PlikLogo", cfg.PlikLogo ?? string.Empty);
-                    key.SetValue("PlikWynikowy", cfg.PlikWynikowy ?? string.Empty);
-                    key.SetValue("KiP2", cfg.KiP2 ? "true" : "false");
-                    key.SetValue("WymaganyRestart", cfg.WymaganyRestart ? "true" : "false");
-                    key.SetValue("PlikLicencji", cfg.PlikLicencji ?? string.Empty);
+                    key.SetValue("Pakiet", Pakiet ?? string.Empty);
+                    key.SetValue("Tytul", Tytul ?? string.Empty);
+                    key.SetValue("TekstPowitalny", TekstPowitalny ?? string.Empty);
+                    key.SetValue("DostawcaInfo", DostawcaInfo ?? string.Empty);
+                    key.SetValue("PlikLogo", PlikLogo ?? string.Empty);
+                    key.SetValue("PlikWynikowy", PlikWynikowy ?? string.Empty);
+                    key.SetValue("KiP2", KiP2 ? "true" : "false");
+                    key.SetValue("WymaganyRestart", WymaganyRestart ? "true" : "false");
+                    key.SetValue("PlikLicencji", PlikLicencji ?? string.Empty);
                 }
             }
         }
